@@ -94,6 +94,8 @@ public class SmsMachine
                 }
             }
         }
+        // A frame cut short at a breakpoint carries nothing.
+        _tStateCarryover = System.Math.Max(0, framecounter - TStatesPerFrame);
     }
 
     public void SaveState(string filePath)

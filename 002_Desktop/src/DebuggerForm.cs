@@ -1300,11 +1300,12 @@ namespace Desktop
                             }
                             else if (fdOpcode == 0xCB) // FD CB d op
                             {
-                                cbSub = _memoryBus.Read((ushort)(tempPC + 1));
+                                sbyte offset = (sbyte)_memoryBus.Read((ushort)(tempPC + 2));
+                                cbSub = _memoryBus.Read((ushort)(tempPC + 3));
                                 bitDecode = cbSub >> 6;
                                 regDecode = (cbSub >> 3) & 7;
-                                operandDecode = cbSub & 0x07;
-                                regname = RegNames[operandDecode];
+                                string offsetSign = (offset >= 0) ? "+" : "";
+                                regname = $"(IY{offsetSign}{offset})";
 
                                 if (bitDecode == 1)
                                 {
@@ -1322,7 +1323,7 @@ namespace Desktop
                                 {
                                     instrText = $"CB SHIFT/ROTATE (0x{cbSub:X2})";
                                 }
-                                instructionLength = 2;
+                                instructionLength = 4;
                             }
                             else if (fdOpcode == 0x71)
                             {

@@ -523,7 +523,6 @@ namespace Desktop
 
                     // 4. FPS Counter logic
                     double currentTime = _stopwatch.Elapsed.TotalMilliseconds;
-                    TotalFrameCount++;
                     frameCount++;
 
                     // The rate is measured over at least one second: 60 frames in 1001 ms gives

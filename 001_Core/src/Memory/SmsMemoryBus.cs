@@ -93,6 +93,7 @@ public class SmsMemoryBus : IMemory
             {
                 // Writes while RAM is paged out are lost.
                 _cartridgeRam[address - 0x8000] = value;
+                SramUsed = true;
             }
             return;
         }
@@ -158,7 +159,8 @@ public class SmsMemoryBus : IMemory
             // Standard initial state for SRAM is filled 0xFF
             for (int i = 0; i < _cartridgeRam.Length; i++)
                 _cartridgeRam[i] = 0xFF;
-            // With no file, RAM is not marked used, so SaveSaveData writes nothing.
+            // With no file, RAM is not marked used until the game writes to it, so SaveSaveData writes
+            // nothing for a game that never does.
             SramUsed = false;
         }
     }
