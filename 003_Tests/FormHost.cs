@@ -99,9 +99,15 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Closes the main window and every window opened from it, as ending the program does.
+        /// </summary>
         public void Dispose()
         {
-            if (!Form.IsDisposed) Ui(() => Form.Close());
+            UiThreadControl.Invoke(new Action(() =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) form.Close();
+            }));
         }
 
         /// <summary>
