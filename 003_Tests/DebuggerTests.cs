@@ -30,7 +30,7 @@ namespace Tests
             {
                 using var host = new FormHost();
                 var machine = host.Form._machine;
-                int Counter() => machine.MemoryBus.Read(0xC000) | (machine.MemoryBus.Read(0xC001) << 8);
+                int Counter() => TestRoms.FramesCounted(host);
                 host.OpenRomFile(romPath);
                 host.WaitUntil(() => Counter() >= 10, "the game runs");
                 var debugger = OpenDebugger(host);

@@ -168,6 +168,12 @@ namespace Tests
             });
 
         /// <summary>
+        /// The word that FrameCounter counts frames in.
+        /// </summary>
+        public static int FramesCounted(FormHost host) =>
+            host.Form._machine.MemoryBus.Read(0xC000) | (host.Form._machine.MemoryBus.Read(0xC001) << 8);
+
+        /// <summary>
         /// Maps cartridge RAM in at 0x8000, adds one to its first byte at every start, and loops.
         /// </summary>
         public static byte[] BootCounter() => Build(new byte[]

@@ -24,8 +24,6 @@ namespace Tests
 
         static int CentrePixel(FormHost host) => host.Form._machine.VideoProcessor.FrameBuffer[96 * 256 + 128];
 
-        static ushort Counter(FormHost host) => (ushort)(host.Form._machine.MemoryBus.Read(0xC000) | (host.Form._machine.MemoryBus.Read(0xC001) << 8));
-
         /// <summary>
         /// The size of the area painted in the given colour, as the window shows it.
         /// </summary>
@@ -141,12 +139,12 @@ namespace Tests
             {
                 using var host = new FormHost();
                 host.OpenRomFile(romPath);
-                host.WaitUntil(() => Counter(host) >= 30, "30 frames are counted");
+                host.WaitUntil(() => TestRoms.FramesCounted(host) >= 30, "30 frames are counted");
 
                 host.Click("Machine", "Reset");
 
-                Assert.True(Counter(host) < 30, "the frame count went on after Reset");
-                host.WaitUntil(() => Counter(host) > 0, "the game counts again");
+                Assert.True(TestRoms.FramesCounted(host) < 30, "the frame count went on after Reset");
+                host.WaitUntil(() => TestRoms.FramesCounted(host) > 0, "the game counts again");
             }
             finally
             {
@@ -168,20 +166,20 @@ namespace Tests
                 Assert.False(host.Form.IsRunning);
 
                 host.OpenRomFile(romPath);
-                host.WaitUntil(() => Counter(host) >= 10, "10 frames are counted");
+                host.WaitUntil(() => TestRoms.FramesCounted(host) >= 10, "10 frames are counted");
                 // With no state file Load State leaves the game running.
                 host.Click("Machine", "Load State");
-                int before = Counter(host);
-                host.WaitUntil(() => Counter(host) > before, "the game keeps running");
+                int before = TestRoms.FramesCounted(host);
+                host.WaitUntil(() => TestRoms.FramesCounted(host) > before, "the game keeps running");
 
                 host.Click("Machine", "Save State");
                 host.WaitUntil(() => File.Exists(statePath) && host.Form.IsRunning, "the state is saved");
-                int saved = Counter(host);
-                host.WaitUntil(() => Counter(host) >= saved + 60, "a second more is played");
+                int saved = TestRoms.FramesCounted(host);
+                host.WaitUntil(() => TestRoms.FramesCounted(host) >= saved + 60, "a second more is played");
 
                 host.Click("Machine", "Load State");
-                host.WaitUntil(() => Counter(host) < saved + 60, "the state is loaded");
-                Assert.InRange(Counter(host), saved - 10, saved + 30);
+                host.WaitUntil(() => TestRoms.FramesCounted(host) < saved + 60, "the state is loaded");
+                Assert.InRange(TestRoms.FramesCounted(host), saved - 10, saved + 30);
             }
             finally
             {
@@ -197,12 +195,12 @@ namespace Tests
             {
                 using var host = new FormHost();
                 host.OpenRomFile(romPath);
-                host.WaitUntil(() => Counter(host) >= 10, "the game runs");
+                host.WaitUntil(() => TestRoms.FramesCounted(host) >= 10, "the game runs");
                 int FramesInOneSecond()
                 {
-                    int start = Counter(host);
+                    int start = TestRoms.FramesCounted(host);
                     System.Threading.Thread.Sleep(1000);
-                    return Counter(host) - start;
+                    return TestRoms.FramesCounted(host) - start;
                 }
 
                 int normal = FramesInOneSecond();
