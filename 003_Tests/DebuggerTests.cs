@@ -88,6 +88,39 @@ namespace Tests
         }
 
         [Fact]
+        public void CpuStepRunsOneInstruction()
+        {
+            string romPath = FormHost.WriteRom("StepTest.sms", TestRoms.Build(new byte[]
+            {
+                0x3E, 0x12, // LD A, 0x12: 2 bytes, 7 T-states
+                0x18, 0xFC, // JR 0x0000: 12 T-states
+            }));
+            try
+            {
+                using var host = new FormHost();
+                var debugger = OpenDebugger(host);
+                SetText(host, debugger, "txtBreakpoint", "0000");
+                Press(host, debugger, "btnReset");
+                host.OpenRomFile(romPath);
+                host.WaitUntil(() => !host.Form.IsRunning && Text(host, debugger, "lblPC") == "PC: 0000", "the breakpoint is reached");
+                long tStates = host.Form._machine.Cpu.TotalTStates;
+
+                Press(host, debugger, "btnCpuStep");
+                Assert.Equal("PC: 0002", Text(host, debugger, "lblPC"));
+                Assert.Equal($"T-States: {tStates + 7}", Text(host, debugger, "lblTStates"));
+                Assert.Equal("0002: JR 0x0000", Rows(host, debugger, "lstDisassembly")[0]);
+
+                Press(host, debugger, "btnCpuStep");
+                Assert.Equal("PC: 0000", Text(host, debugger, "lblPC"));
+                Assert.Equal($"T-States: {tStates + 19}", Text(host, debugger, "lblTStates"));
+            }
+            finally
+            {
+                FormHost.Delete(romPath);
+            }
+        }
+
+        [Fact]
         public void DisassemblyReadsFdCbInstructionsWhole()
         {
             string romPath = FormHost.WriteRom("FdCbTest.sms", TestRoms.Build(new byte[]

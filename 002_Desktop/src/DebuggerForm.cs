@@ -61,10 +61,11 @@ namespace Desktop
 
         private void btnStep_Click(object sender, EventArgs e)
         {
-            // Any exception raised while refreshing is shown in a dialog instead of escaping the
-            // click handler.
+            // Runs one instruction on the stopped CPU, then refreshes. Any exception raised while
+            // stepping or refreshing is shown in a dialog instead of escaping the click handler.
             try
             {
+                _cpu.Step();
                 UpdateDisplay();
             }
             catch (Exception ex)
