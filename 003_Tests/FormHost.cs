@@ -83,11 +83,8 @@ namespace Tests
         /// Loads a ROM file the way File > Open > Select ROM... does once the dialog returns it.
         /// </summary>
         public void OpenRomFile(string path) => Ui(() =>
-        {
             typeof(WelranoForm1).GetMethod("LoadRomAndStart", BindingFlags.NonPublic | BindingFlags.Instance)!
-                .Invoke(Form, new object[] { path });
-            Form._machine.Reset();
-        });
+                .Invoke(Form, new object[] { path }));
 
         public void WaitUntil(Func<bool> condition, string what, int seconds = 20)
         {

@@ -297,7 +297,6 @@ namespace Desktop
                 if (ofd.ShowDialog() == DialogResult.OK)
                 {
                     LoadRomAndStart(ofd.FileName);
-                    _machine.Reset();
                 }
             }
         }
