@@ -14,6 +14,19 @@ namespace Tests
             return host.Ui(() => Application.OpenForms.OfType<DebuggerForm>().Single());
         }
 
+        /// <summary>
+        /// Opens the debugger, sets a breakpoint at 0000 and loads the ROM, which stops there.
+        /// </summary>
+        static DebuggerForm OpenAtBreakpoint(FormHost host, string romPath)
+        {
+            var debugger = OpenDebugger(host);
+            SetText(host, debugger, "txtBreakpoint", "0000");
+            Press(host, debugger, "btnReset");
+            host.OpenRomFile(romPath);
+            host.WaitUntil(() => !host.Form.IsRunning && host.Form.TotalFrameCount > 0, "the breakpoint is reached");
+            return debugger;
+        }
+
         static string Text(FormHost host, Form form, string control) => host.Ui(() => form.Controls.Find(control, true).Single().Text);
 
         static void SetText(FormHost host, Form form, string control, string text) => host.Ui(() => form.Controls.Find(control, true).Single().Text = text);
@@ -98,11 +111,7 @@ namespace Tests
             try
             {
                 using var host = new FormHost();
-                var debugger = OpenDebugger(host);
-                SetText(host, debugger, "txtBreakpoint", "0000");
-                Press(host, debugger, "btnReset");
-                host.OpenRomFile(romPath);
-                host.WaitUntil(() => !host.Form.IsRunning && Text(host, debugger, "lblPC") == "PC: 0000", "the breakpoint is reached");
+                var debugger = OpenAtBreakpoint(host, romPath);
                 long tStates = host.Form._machine.Cpu.TotalTStates;
 
                 Press(host, debugger, "btnCpuStep");
@@ -132,12 +141,7 @@ namespace Tests
             try
             {
                 using var host = new FormHost();
-                var debugger = OpenDebugger(host);
-                SetText(host, debugger, "txtBreakpoint", "0000");
-                Press(host, debugger, "btnReset");
-
-                host.OpenRomFile(romPath);
-                host.WaitUntil(() => !host.Form.IsRunning && host.Form.TotalFrameCount > 0, "the breakpoint is reached");
+                var debugger = OpenAtBreakpoint(host, romPath);
 
                 Assert.Equal(new[] { "0000: BIT 0, (IY+5)", "0004: SET 0, (IY-2)", "0008: JR 0x0000" }, Rows(host, debugger, "lstDisassembly").Take(3));
             }
