@@ -378,12 +378,14 @@ namespace Desktop
         }
 
         /// <summary>
-        /// The flag is cleared but the loop task is not awaited before SRAM is written.
+        /// The flag is cleared and the loop task waited for before SRAM is written, so the save
+        /// is not taken while a frame still runs.
         /// </summary>
         private void WelranoForm1_FormClosing(object sender, FormClosingEventArgs e)
         {
             // We MUST stop the background loop, or the app will never fully close!
             IsRunning = false;
+            _emulatorTask?.Wait();
 
             // Save SRAM if needed...
             SaveCurrentSram();

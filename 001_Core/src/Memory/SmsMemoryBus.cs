@@ -199,5 +199,8 @@ public class SmsMemoryBus : IMemory
     {
         Array.Clear(_workRam, 0, _workRam.Length);
         _mapperControl = 0;
+        _romBank0 = 0;
+        _romBank1 = 1;
+        _romBank2 = 2;
     }
 }
