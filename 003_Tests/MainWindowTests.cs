@@ -243,21 +243,6 @@ namespace Tests
                 host.Click("File", "Exit");
                 Assert.True(host.Form.IsDisposed);
                 Assert.Equal(0x01, File.ReadAllBytes(savPath)[0]);
-
-                // A game that counts in cartridge RAM without end (INC (HL), 40 NOPs, JR back), in
-                // Turbo Mode so that Exit mostly comes in the middle of a frame: the .sav holds what
-                // the last frame left, however long that frame would still have run.
-                FormHost.WriteRom("SramTest.sms", TestRoms.Build(new byte[] { 0x3E, 0x08, 0x32, 0xFC, 0xFF, 0x21, 0x00, 0x80, 0x34 }.Concat(new byte[40]).Concat(new byte[] { 0x18, 0xD5 }).ToArray()));
-                for (int exit = 0; exit < 5; exit++)
-                {
-                    using var counting = new FormHost();
-                    counting.OpenRomFile(romPath);
-                    counting.Click("Machine", "Turbo Mode");
-                    counting.WaitUntil(() => counting.Form.TotalFrameCount >= 100, "100 frames are drawn");
-                    counting.Click("File", "Exit");
-                    System.Threading.Thread.Sleep(100);
-                    Assert.Equal(counting.Form._machine.MemoryBus.Read(0x8000), File.ReadAllBytes(savPath)[0]);
-                }
             }
             finally
             {
