@@ -31,11 +31,8 @@ public class SmsMemoryBus : IMemory
         // The array is kept as is, not copied; changes made by the caller appear in emulation.
         _cartridgeRom = romData;
         _isCartridgeLoaded = true;
-        _romBank0 = 0;
-        _romBank1 = 1;
-        _romBank2 = 2;
 
-        // Loading resets the mapper control and work RAM, but battery RAM is left alone.
+        // Loading resets the mapper registers and work RAM, but battery RAM is left alone.
         CleanRAMData();
     }
 
