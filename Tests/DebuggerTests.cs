@@ -21,7 +21,7 @@ namespace Tests
         {
             var debugger = OpenDebugger(host);
             SetText(host, debugger, "txtBreakpoint", "0000");
-            Press(host, debugger, "btnReset");
+            Press(host, debugger, "btnSetBreakpoint");
             host.OpenRomFile(romPath);
             host.WaitUntil(() => !host.Form.IsRunning && host.Form.TotalFrameCount > 0, "the breakpoint is reached");
             return debugger;
@@ -48,7 +48,7 @@ namespace Tests
                 host.WaitUntil(() => Counter() >= 10, "the game runs");
                 var debugger = OpenDebugger(host);
                 Assert.Equal("CPU Stop", Text(host, debugger, "CpuRun"));
-                host.WaitUntil(() => Text(host, debugger, "lblIE") == "IM: 1", "the debugger shows the interrupt mode");
+                host.WaitUntil(() => Text(host, debugger, "lblIM") == "IM: 1", "the debugger shows the interrupt mode");
 
                 Press(host, debugger, "CpuRun");
                 Assert.Equal("CPU Run", Text(host, debugger, "CpuRun"));
@@ -80,14 +80,14 @@ namespace Tests
 
                 // A breakpoint on the interrupt handler stops the next frame there.
                 SetText(host, debugger, "txtBreakpoint", "0038");
-                Press(host, debugger, "btnReset");
+                Press(host, debugger, "btnSetBreakpoint");
                 Press(host, debugger, "CpuRun");
                 host.WaitUntil(() => !host.Form.IsRunning && Text(host, debugger, "lblPC") == "PC: 0038", "the breakpoint is reached");
                 Assert.Equal("0038: IN A, (0xBF)", Rows(host, debugger, "lstDisassembly")[0]);
 
                 // Text that is not hex clears it, and the game runs on.
                 SetText(host, debugger, "txtBreakpoint", "no");
-                Press(host, debugger, "btnReset");
+                Press(host, debugger, "btnSetBreakpoint");
                 Assert.Null(host.Form.Breakpoint);
                 Press(host, debugger, "CpuRun");
                 int before = Counter();

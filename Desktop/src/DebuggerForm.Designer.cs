@@ -29,30 +29,30 @@ namespace Desktop
             txtMemoryView = new RichTextBox();
             lstDisassembly = new ListBox();
             lstStack = new ListBox();
-            label1 = new Label();
+            lblBreakpoint = new Label();
             txtBreakpoint = new TextBox();
-            label2 = new Label();
+            lblMemoryStart = new Label();
             lblIX = new Label();
             lblIY = new Label();
             lblIff1 = new Label();
             lblIff2 = new Label();
-            lblIE = new Label();
-            btnReset = new Button();
+            lblIM = new Label();
+            btnSetBreakpoint = new Button();
             uiUpdateTimer = new System.Windows.Forms.Timer(components);
             lblFrames = new Label();
             lblFPS = new Label();
             lblFrameTime = new Label();
-            richTextBox1 = new RichTextBox();
+            txtMemoryMap = new RichTextBox();
             btnCpuStep = new Button();
             CpuRun = new Button();
-            groupBox1 = new GroupBox();
+            grpAudio = new GroupBox();
             lblTone1 = new Label();
             lblTone2 = new Label();
             lblNoise = new Label();
             lblTone0 = new Label();
             lblHalt = new Label();
             lblR = new Label();
-            groupBox1.SuspendLayout();
+            grpAudio.SuspendLayout();
             SuspendLayout();
             // 
             // lblAF
@@ -184,14 +184,14 @@ namespace Desktop
             lstStack.Size = new Size(130, 264);
             lstStack.TabIndex = 17;
             // 
-            // label1
+            // lblBreakpoint
             // 
-            label1.AutoSize = true;
-            label1.Location = new Point(568, 298);
-            label1.Name = "label1";
-            label1.Size = new Size(81, 20);
-            label1.TabIndex = 19;
-            label1.Text = "Breakpoint";
+            lblBreakpoint.AutoSize = true;
+            lblBreakpoint.Location = new Point(568, 298);
+            lblBreakpoint.Name = "lblBreakpoint";
+            lblBreakpoint.Size = new Size(81, 20);
+            lblBreakpoint.TabIndex = 19;
+            lblBreakpoint.Text = "Breakpoint";
             // 
             // txtBreakpoint
             // 
@@ -200,14 +200,14 @@ namespace Desktop
             txtBreakpoint.Size = new Size(125, 27);
             txtBreakpoint.TabIndex = 20;
             // 
-            // label2
+            // lblMemoryStart
             // 
-            label2.AutoSize = true;
-            label2.Location = new Point(233, 21);
-            label2.Name = "label2";
-            label2.Size = new Size(62, 20);
-            label2.TabIndex = 21;
-            label2.Text = "Address";
+            lblMemoryStart.AutoSize = true;
+            lblMemoryStart.Location = new Point(233, 21);
+            lblMemoryStart.Name = "lblMemoryStart";
+            lblMemoryStart.Size = new Size(62, 20);
+            lblMemoryStart.TabIndex = 21;
+            lblMemoryStart.Text = "Address";
             // 
             // lblIX
             // 
@@ -247,25 +247,25 @@ namespace Desktop
             lblIff2.TabIndex = 25;
             lblIff2.Text = "IFF2";
             // 
-            // lblIE
+            // lblIM
             // 
-            lblIE.AutoSize = true;
-            lblIE.Location = new Point(10, 435);
-            lblIE.Name = "lblIE";
-            lblIE.Size = new Size(26, 20);
-            lblIE.TabIndex = 26;
-            lblIE.Text = "IM";
+            lblIM.AutoSize = true;
+            lblIM.Location = new Point(10, 435);
+            lblIM.Name = "lblIM";
+            lblIM.Size = new Size(26, 20);
+            lblIM.TabIndex = 26;
+            lblIM.Text = "IM";
             // 
-            // btnReset
+            // btnSetBreakpoint
             // 
-            btnReset.Location = new Point(651, 327);
-            btnReset.Margin = new Padding(2);
-            btnReset.Name = "btnReset";
-            btnReset.Size = new Size(132, 27);
-            btnReset.TabIndex = 27;
-            btnReset.Text = "Set Breakpoint";
-            btnReset.UseVisualStyleBackColor = true;
-            btnReset.Click += btnSetBreakpoint_Click;
+            btnSetBreakpoint.Location = new Point(651, 327);
+            btnSetBreakpoint.Margin = new Padding(2);
+            btnSetBreakpoint.Name = "btnSetBreakpoint";
+            btnSetBreakpoint.Size = new Size(132, 27);
+            btnSetBreakpoint.TabIndex = 27;
+            btnSetBreakpoint.Text = "Set Breakpoint";
+            btnSetBreakpoint.UseVisualStyleBackColor = true;
+            btnSetBreakpoint.Click += btnSetBreakpoint_Click;
             // 
             // uiUpdateTimer
             // 
@@ -303,15 +303,15 @@ namespace Desktop
             lblFrameTime.TabIndex = 30;
             lblFrameTime.Text = "Frame Time";
             // 
-            // richTextBox1
+            // txtMemoryMap
             // 
-            richTextBox1.Enabled = false;
-            richTextBox1.Location = new Point(546, 379);
-            richTextBox1.Name = "richTextBox1";
-            richTextBox1.ReadOnly = true;
-            richTextBox1.Size = new Size(304, 128);
-            richTextBox1.TabIndex = 32;
-            richTextBox1.Text = "Sega Master System Memory Map:\n0x0000 - 0x3FFF: ROM Slot 0 (16KB)\n0x4000 - 0x7FFF: ROM Slot 1 (16KB)\n0x8000 - 0xBFFF: ROM Slot 2 (16KB)\n0xC000 - 0xDFFF: System RAM (8KB)\n0xE000 - 0xFFFF: RAM Mirror";
+            txtMemoryMap.Enabled = false;
+            txtMemoryMap.Location = new Point(546, 379);
+            txtMemoryMap.Name = "txtMemoryMap";
+            txtMemoryMap.ReadOnly = true;
+            txtMemoryMap.Size = new Size(304, 128);
+            txtMemoryMap.TabIndex = 32;
+            txtMemoryMap.Text = "Sega Master System Memory Map:\n0x0000 - 0x3FFF: ROM Slot 0 (16KB)\n0x4000 - 0x7FFF: ROM Slot 1 (16KB)\n0x8000 - 0xBFFF: ROM Slot 2 (16KB)\n0xC000 - 0xDFFF: System RAM (8KB)\n0xE000 - 0xFFFF: RAM Mirror";
             // 
             // btnCpuStep
             // 
@@ -333,20 +333,20 @@ namespace Desktop
             CpuRun.UseVisualStyleBackColor = true;
             CpuRun.Click += CpuRun_Click;
             // 
-            // groupBox1
+            // grpAudio
             // 
-            groupBox1.Controls.Add(lblTone1);
-            groupBox1.Controls.Add(lblTone2);
-            groupBox1.Controls.Add(lblNoise);
-            groupBox1.Controls.Add(lblTone0);
-            groupBox1.Location = new Point(213, 526);
-            groupBox1.Margin = new Padding(2);
-            groupBox1.Name = "groupBox1";
-            groupBox1.Padding = new Padding(2);
-            groupBox1.Size = new Size(318, 178);
-            groupBox1.TabIndex = 35;
-            groupBox1.TabStop = false;
-            groupBox1.Text = "Audio (SN76489)";
+            grpAudio.Controls.Add(lblTone1);
+            grpAudio.Controls.Add(lblTone2);
+            grpAudio.Controls.Add(lblNoise);
+            grpAudio.Controls.Add(lblTone0);
+            grpAudio.Location = new Point(213, 526);
+            grpAudio.Margin = new Padding(2);
+            grpAudio.Name = "grpAudio";
+            grpAudio.Padding = new Padding(2);
+            grpAudio.Size = new Size(318, 178);
+            grpAudio.TabIndex = 35;
+            grpAudio.TabStop = false;
+            grpAudio.Text = "Audio (SN76489)";
             // 
             // lblTone1
             // 
@@ -413,22 +413,22 @@ namespace Desktop
             ClientSize = new Size(965, 714);
             Controls.Add(lblR);
             Controls.Add(lblHalt);
-            Controls.Add(groupBox1);
+            Controls.Add(grpAudio);
             Controls.Add(CpuRun);
             Controls.Add(btnCpuStep);
-            Controls.Add(richTextBox1);
+            Controls.Add(txtMemoryMap);
             Controls.Add(lblFrameTime);
             Controls.Add(lblFPS);
             Controls.Add(lblFrames);
-            Controls.Add(btnReset);
-            Controls.Add(lblIE);
+            Controls.Add(btnSetBreakpoint);
+            Controls.Add(lblIM);
             Controls.Add(lblIff2);
             Controls.Add(lblIff1);
             Controls.Add(lblIY);
             Controls.Add(lblIX);
-            Controls.Add(label2);
+            Controls.Add(lblMemoryStart);
             Controls.Add(txtBreakpoint);
-            Controls.Add(label1);
+            Controls.Add(lblBreakpoint);
             Controls.Add(lstStack);
             Controls.Add(lstDisassembly);
             Controls.Add(txtMemoryView);
@@ -445,8 +445,8 @@ namespace Desktop
             Margin = new Padding(2);
             Name = "DebuggerForm";
             Text = "Debugger";
-            groupBox1.ResumeLayout(false);
-            groupBox1.PerformLayout();
+            grpAudio.ResumeLayout(false);
+            grpAudio.PerformLayout();
             ResumeLayout(false);
             PerformLayout();
         }
@@ -464,23 +464,23 @@ namespace Desktop
         private RichTextBox txtMemoryView;
         private ListBox lstStack;
         public ListBox lstDisassembly;
-        private Label label1;
+        private Label lblBreakpoint;
         private TextBox txtBreakpoint;
-        private Label label2;
+        private Label lblMemoryStart;
         private Label lblIX;
         private Label lblIY;
         private Label lblIff1;
         private Label lblIff2;
-        private Label lblIE;
-        private Button btnReset;
+        private Label lblIM;
+        private Button btnSetBreakpoint;
         private Label lblFrames;
         private Label lblFPS;
         private Label lblFrameTime;
-        private RichTextBox richTextBox1;
+        private RichTextBox txtMemoryMap;
         private Button btnCpuStep;
         private Button CpuRun;
         public System.Windows.Forms.Timer uiUpdateTimer;
-        private GroupBox groupBox1;
+        private GroupBox grpAudio;
         private Label lblTone1;
         private Label lblTone2;
         private Label lblNoise;

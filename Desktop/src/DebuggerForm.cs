@@ -130,7 +130,7 @@ namespace Desktop
             lblIY.Text = $"IY: {_cpu.IY.Word:X4}";
             lblIff1.Text = $"IFF1: {_cpu.IFF1}";
             lblIff2.Text = $"IFF2: {_cpu.IFF2}";
-            lblIE.Text = $"IM: {_cpu.InterruptMode}";
+            lblIM.Text = $"IM: {_cpu.InterruptMode}";
 
             lblFlags.Text = "Flags: " + _cpu.GetFlagsString();
 
