@@ -10,7 +10,7 @@ namespace Desktop
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        private System.Windows.Forms.MenuStrip menuStrip1;
+        private System.Windows.Forms.MenuStrip menuStrip;
         private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
@@ -21,7 +21,7 @@ namespace Desktop
         private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem aboutToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem includedToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem selectROMToolStripMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem selectROMToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem vRAMViewerToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem saveStateToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem loadStateToolStripMenuItem;
@@ -50,13 +50,13 @@ namespace Desktop
         /// </summary>
         private void InitializeComponent()
         {
-            menuStrip1 = new MenuStrip();
+            menuStrip = new MenuStrip();
             fileToolStripMenuItem = new ToolStripMenuItem();
             openToolStripMenuItem = new ToolStripMenuItem();
             includedToolStripMenuItem = new ToolStripMenuItem();
             masterSystemToolStripMenuItem = new ToolStripMenuItem();
             gameGearToolStripMenuItem = new ToolStripMenuItem();
-            selectROMToolStripMenuItem1 = new ToolStripMenuItem();
+            selectROMToolStripMenuItem = new ToolStripMenuItem();
             exitToolStripMenuItem = new ToolStripMenuItem();
             viewToolStripMenuItem = new ToolStripMenuItem();
             debuggerToolStripMenuItem = new ToolStripMenuItem();
@@ -68,19 +68,19 @@ namespace Desktop
             turboModeToolStripMenuItem = new ToolStripMenuItem();
             helpToolStripMenuItem = new ToolStripMenuItem();
             aboutToolStripMenuItem = new ToolStripMenuItem();
-            menuStrip1.SuspendLayout();
+            menuStrip.SuspendLayout();
             SuspendLayout();
             // 
-            // menuStrip1
+            // menuStrip
             // 
-            menuStrip1.ImageScalingSize = new Size(24, 24);
-            menuStrip1.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, viewToolStripMenuItem, machineToolStripMenuItem, helpToolStripMenuItem });
-            menuStrip1.Location = new Point(0, 0);
-            menuStrip1.Name = "menuStrip1";
-            menuStrip1.Padding = new Padding(5, 2, 0, 2);
-            menuStrip1.Size = new Size(633, 28);
-            menuStrip1.TabIndex = 2;
-            menuStrip1.Text = "menuStrip1";
+            menuStrip.ImageScalingSize = new Size(24, 24);
+            menuStrip.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, viewToolStripMenuItem, machineToolStripMenuItem, helpToolStripMenuItem });
+            menuStrip.Location = new Point(0, 0);
+            menuStrip.Name = "menuStrip";
+            menuStrip.Padding = new Padding(5, 2, 0, 2);
+            menuStrip.Size = new Size(633, 28);
+            menuStrip.TabIndex = 2;
+            menuStrip.Text = "menuStrip";
             // 
             // fileToolStripMenuItem
             // 
@@ -91,7 +91,7 @@ namespace Desktop
             // 
             // openToolStripMenuItem
             // 
-            openToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { includedToolStripMenuItem, selectROMToolStripMenuItem1 });
+            openToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { includedToolStripMenuItem, selectROMToolStripMenuItem });
             openToolStripMenuItem.Name = "openToolStripMenuItem";
             openToolStripMenuItem.Size = new Size(128, 26);
             openToolStripMenuItem.Text = "Open";
@@ -115,12 +115,12 @@ namespace Desktop
             gameGearToolStripMenuItem.Size = new Size(188, 26);
             gameGearToolStripMenuItem.Text = "Game Gear";
             // 
-            // selectROMToolStripMenuItem1
+            // selectROMToolStripMenuItem
             // 
-            selectROMToolStripMenuItem1.Name = "selectROMToolStripMenuItem1";
-            selectROMToolStripMenuItem1.Size = new Size(178, 26);
-            selectROMToolStripMenuItem1.Text = "Select ROM...";
-            selectROMToolStripMenuItem1.Click += selectROMToolStripMenuItem_Click;
+            selectROMToolStripMenuItem.Name = "selectROMToolStripMenuItem";
+            selectROMToolStripMenuItem.Size = new Size(178, 26);
+            selectROMToolStripMenuItem.Text = "Select ROM...";
+            selectROMToolStripMenuItem.Click += selectROMToolStripMenuItem_Click;
             // 
             // exitToolStripMenuItem
             // 
@@ -204,13 +204,13 @@ namespace Desktop
             AutoScaleDimensions = new SizeF(8F, 20F);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(633, 498);
-            Controls.Add(menuStrip1);
-            MainMenuStrip = menuStrip1;
+            Controls.Add(menuStrip);
+            MainMenuStrip = menuStrip;
             Name = "WelranoForm1";
             Text = "Form1";
             FormClosing += WelranoForm1_FormClosing;
-            menuStrip1.ResumeLayout(false);
-            menuStrip1.PerformLayout();
+            menuStrip.ResumeLayout(false);
+            menuStrip.PerformLayout();
             ResumeLayout(false);
             PerformLayout();
         }

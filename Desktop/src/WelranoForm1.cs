@@ -49,8 +49,8 @@ namespace Desktop
             InitializeComponent();
             // Make sure the form gets the key presses
             this.KeyPreview = true;
-            this.KeyDown += Form1_KeyDown;
-            this.KeyUp += Form1_KeyUp;
+            this.KeyDown += WelranoForm1_KeyDown;
+            this.KeyUp += WelranoForm1_KeyUp;
 
             // Turn on Hardware Double Buffering! (Stops the MS-DOS screen tear)
             this.DoubleBuffered = true;
@@ -104,14 +104,14 @@ namespace Desktop
         {
             base.OnPaint(e); // Critical: Let MenuStrip draw its part first
 
-            if (_screenBitmap != null && menuStrip1 != null)
+            if (_screenBitmap != null && menuStrip != null)
             {
                 // Use high-quality scaling
                 e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                 e.Graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
 
                 // 1. Calculate available space under the menu
-                int menuHeight = menuStrip1.Height;
+                int menuHeight = menuStrip.Height;
                 int availableWidth = this.ClientSize.Width;
                 int availableHeight = this.ClientSize.Height - menuHeight;
 
@@ -334,12 +334,12 @@ namespace Desktop
 
         // --- KEYBOARD CONTROLLER HANDLERS ---
 
-        private void Form1_KeyDown(object sender, KeyEventArgs e)
+        private void WelranoForm1_KeyDown(object sender, KeyEventArgs e)
         {
             UpdateJoypad(e.KeyCode, true);
         }
 
-        private void Form1_KeyUp(object sender, KeyEventArgs e)
+        private void WelranoForm1_KeyUp(object sender, KeyEventArgs e)
         {
             UpdateJoypad(e.KeyCode, false);
         }
@@ -431,7 +431,7 @@ namespace Desktop
         private void turboModeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             turboModeToolStripMenuItem.Checked = !turboModeToolStripMenuItem.Checked;
-            isTurboMode = turboModeToolStripMenuItem.Checked ? true : false;
+            isTurboMode = turboModeToolStripMenuItem.Checked;
         }
 
         // Emulation loop, run on a background task
@@ -439,13 +439,13 @@ namespace Desktop
         {
             double targetFps = 59.94;
             // 1000/59.94 = 16.683 ms per frame.
-            double TargetFrameTime = 1000.0 / targetFps;
+            double targetFrameTime = 1000.0 / targetFps;
 
             // Start the high-precision clock
             _stopwatch.Restart();
 
             // Schedule our first frame deadline based on the clock
-            double nextFrameDeadline = _stopwatch.Elapsed.TotalMilliseconds + TargetFrameTime;
+            double nextFrameDeadline = _stopwatch.Elapsed.TotalMilliseconds + targetFrameTime;
             double lastCheckTime = _stopwatch.Elapsed.TotalMilliseconds;
             int frameCount = 0;
 
@@ -457,7 +457,7 @@ namespace Desktop
                     this.BeginInvoke(new MethodInvoker(() =>
                     {
                         targetFps = isTurboMode ? 1000.0 : 59.94;
-                        TargetFrameTime = 1000.0 / targetFps;                        
+                        targetFrameTime = 1000.0 / targetFps;                        
                     }));
 
                     var frameStartTime = _stopwatch.Elapsed.TotalMilliseconds;
@@ -541,12 +541,12 @@ namespace Desktop
                     }
 
                     // Move the deadline forward by exactly one frame time so there is zero drift
-                    nextFrameDeadline += TargetFrameTime;
+                    nextFrameDeadline += targetFrameTime;
 
                     // Safety Catch: If the CPU totally choked, don't try to play catch-up.
-                    if (currentTime > nextFrameDeadline + TargetFrameTime)
+                    if (currentTime > nextFrameDeadline + targetFrameTime)
                     {
-                        nextFrameDeadline = currentTime + TargetFrameTime;
+                        nextFrameDeadline = currentTime + targetFrameTime;
                     }
                 }
             }
@@ -557,7 +557,7 @@ namespace Desktop
                 this.Invoke(new MethodInvoker(() =>
                 {
                     MessageBox.Show(
-                        $"The Z80 CPU Panicked!\n\n" +
+                        "The Z80 CPU Panicked!\n\n" +
                         $"PC Address: 0x{_machine.Cpu.PC:X4}\n" +
                         $"Error: {ex.Message}\n\n" +
                         $"Stack Trace:\n{ex.StackTrace}",
