@@ -59,12 +59,12 @@ public class SmsMachine
     {
         // A frame ends only after a whole instruction, so the count can pass TStatesPerFrame by
         // part of one instruction.
-        int framecounter = _tStateCarryover;
+        int frameTStates = _tStateCarryover;
 
-        while (framecounter < TStatesPerFrame)
+        while (frameTStates < TStatesPerFrame)
         {
             int instrTStates = Cpu.Step();
-            framecounter += instrTStates;
+            frameTStates += instrTStates;
             
             VideoProcessor.Update(instrTStates);
             AudioProcessor.Update(instrTStates);
@@ -76,7 +76,7 @@ public class SmsMachine
                 int isrTStates = Cpu.RequestInterrupt();
                 if (isrTStates > 0)
                 {
-                    framecounter += isrTStates;
+                    frameTStates += isrTStates;
                     // Time spent entering the interrupt routine must advance video and audio too,
                     // or they fall behind the CPU.
                     VideoProcessor.Update(isrTStates);
@@ -95,7 +95,7 @@ public class SmsMachine
             }
         }
         // A frame cut short at a breakpoint carries nothing.
-        _tStateCarryover = System.Math.Max(0, framecounter - TStatesPerFrame);
+        _tStateCarryover = System.Math.Max(0, frameTStates - TStatesPerFrame);
     }
 
     public void SaveState(string filePath)

@@ -29,7 +29,6 @@ namespace Desktop
             UpdateDisplay();
             UpdateStackView();
             UpdateDisassemblyView();
-            _mainForm = mainForm;
             // The caption comes from the current state because the form can be opened while
             // emulation is running or stopped.
             CpuRun.Text = _mainForm.IsRunning ? "CPU Stop" : "CPU Run";
@@ -252,9 +251,9 @@ namespace Desktop
 
                 // These hold the pieces of a CB second byte and are reset on every row.
                 byte cbSub = 0;
-                int bitDecode = 0;
-                int regDecode = 0;
-                int operandDecode = 0;
+                int cbGroup = 0;
+                int cbBitNumber = 0;
+                int cbRegister = 0;
 
                 // The order follows the 3-bit register field in the opcodes: 0=B, 1=C, 2=D, 3=E,
                 // 4=H, 5=L, 6=(HL), 7=A. The CB decoding indexes it with the low three bits of the
@@ -434,7 +433,7 @@ namespace Desktop
                         {
                             // The operand bytes are not read for this mnemonic. Length 3 still
                             // steps past them, so the next row lines up.
-                            instrText = $"LD SP, nn"; instructionLength = 3; break;
+                            instrText = "LD SP, nn"; instructionLength = 3; break;
                         }
                     case 0x32:
                         {
@@ -551,11 +550,10 @@ namespace Desktop
                     case 0x8D:
                     case 0x8E:
                     case 0x8F:
-                        string[] regNamesAdc = { "B", "C", "D", "E", "H", "L", "(HL)", "A" };
                         // In 0x88-0x8F the low three bits select the register, so opcode - 0x88 is
-                        // always 0..7. This table uses the same B..A order as RegNames. Example:
-                        // 0x8E gives index 6, ADC A, (HL).
-                        instrText = $"ADC A, {regNamesAdc[opcode - 0x88]}";
+                        // always 0..7, an index into RegNames. Example: 0x8E gives index 6, ADC A,
+                        // (HL).
+                        instrText = $"ADC A, {RegNames[opcode - 0x88]}";
                         instructionLength = 1;
                         break;
                     case 0x90: instrText = "SUB B"; break;
@@ -704,28 +702,28 @@ namespace Desktop
                             // A CB second byte splits into bits 7-6 (group), bits 5-3 (shift kind
                             // or bit number) and bits 2-0 (register, looked up in RegNames).
                             // Example: CB 7E = 01 111 110 gives BIT 7, (HL); CB 00 gives RLC B.
-                            bitDecode = cbSub >> 6;
-                            regDecode = (cbSub >> 3) & 7;
-                            operandDecode = cbSub & 0x07;
-                            regname = RegNames[operandDecode];
+                            cbGroup = cbSub >> 6;
+                            cbBitNumber = (cbSub >> 3) & 7;
+                            cbRegister = cbSub & 0x07;
+                            regname = RegNames[cbRegister];
 
-                            if (bitDecode == 0)
+                            if (cbGroup == 0)
                             {
                                 // Group 0 names the shift or rotate from bits 5-3, in the order of
                                 // this table. Index 6 is shown as SLL.
                                 instrText = new string[] { "RLC", "RRC", "RL", "RR", "SLA", "SRA", "SLL", "SRL" }[(cbSub >> 3) & 0x07] + " " + regname;
                             }
-                            else if (bitDecode == 1)
+                            else if (cbGroup == 1)
                             {
-                                instrText = $"BIT {regDecode}, {regname}";
+                                instrText = $"BIT {cbBitNumber}, {regname}";
                             }
-                            else if (bitDecode == 2)
+                            else if (cbGroup == 2)
                             {
-                                instrText = $"RES {regDecode}, {regname}";
+                                instrText = $"RES {cbBitNumber}, {regname}";
                             }
-                            else if (bitDecode == 3)
+                            else if (cbGroup == 3)
                             {
-                                instrText = $"SET {regDecode}, {regname}";
+                                instrText = $"SET {cbBitNumber}, {regname}";
                             }
                             else
                             {
@@ -749,7 +747,7 @@ namespace Desktop
                             break;
                         }
                     case 0xD0: instrText = "RET NC"; break;
-                    case 0xD1: instrText = $"POP DE"; break;
+                    case 0xD1: instrText = "POP DE"; break;
                     case 0xD3:
                         {
                             byte port = _memoryBus.Read((ushort)(tempPC + 1));
@@ -758,7 +756,7 @@ namespace Desktop
                             break;
                         }
                     case 0xD9: instrText = "EXX"; break;
-                    case 0xD5: instrText = $"PUSH DE"; break;
+                    case 0xD5: instrText = "PUSH DE"; break;
                     case 0xD6:
                         {
                             byte operand = _memoryBus.Read((ushort)(tempPC + 1));
@@ -964,13 +962,13 @@ namespace Desktop
                                 // Only the top two bits and bits 5-3 of op are decoded here. Only
                                 // group 1 (BIT) gets a mnemonic; every other group is shown with
                                 // its raw op byte.
-                                byte tempBit = (byte)(op >> 6);
-                                byte tempReg = (byte)((op >> 3) & 7);
+                                byte opGroup = (byte)(op >> 6);
+                                byte opBitNumber = (byte)((op >> 3) & 7);
                                 string offsetSign = (offset >= 0) ? "+" : "";
 
-                                if (tempBit == 1) // BIT b, (IX+d)
+                                if (opGroup == 1) // BIT b, (IX+d)
                                 {
-                                    instrText = $"BIT {tempReg}, (IX{offsetSign}{offset})";
+                                    instrText = $"BIT {opBitNumber}, (IX{offsetSign}{offset})";
                                 }
                                 else
                                 {
@@ -1006,12 +1004,12 @@ namespace Desktop
                             instructionLength = 2;
                             break;
                         }
-                    case 0xE1: instrText = $"POP HL"; break;
+                    case 0xE1: instrText = "POP HL"; break;
 
                     case 0xE3: instrText = "EX (SP), HL"; break;
 
 
-                    case 0xE5: instrText = $"PUSH HL"; break;
+                    case 0xE5: instrText = "PUSH HL"; break;
                     case 0xE6:
                         {
                             byte operand = _memoryBus.Read((ushort)(tempPC + 1));
@@ -1165,9 +1163,9 @@ namespace Desktop
                             instructionLength = 2;
                             break;
                         }
-                    case 0xF1: instrText = $"POP AF"; break;
-                    case 0xF3: instrText = $"DI"; break;
-                    case 0xF5: instrText = $"PUSH AF"; break;
+                    case 0xF1: instrText = "POP AF"; break;
+                    case 0xF3: instrText = "DI"; break;
+                    case 0xF5: instrText = "PUSH AF"; break;
                     case 0xF6:
                         {
                             byte operand = _memoryBus.Read((ushort)(tempPC + 1));
@@ -1176,7 +1174,7 @@ namespace Desktop
                             break;
                         }
                     case 0xF9: instrText = "LD SP, HL"; break;
-                    case 0xFB: instrText = $"EI"; break;
+                    case 0xFB: instrText = "EI"; break;
                     case 0xFD:
                         {
                             // FD uses the same layout and lengths as the DD block above, with IY
@@ -1303,22 +1301,22 @@ namespace Desktop
                             {
                                 sbyte offset = (sbyte)_memoryBus.Read((ushort)(tempPC + 2));
                                 cbSub = _memoryBus.Read((ushort)(tempPC + 3));
-                                bitDecode = cbSub >> 6;
-                                regDecode = (cbSub >> 3) & 7;
+                                cbGroup = cbSub >> 6;
+                                cbBitNumber = (cbSub >> 3) & 7;
                                 string offsetSign = (offset >= 0) ? "+" : "";
                                 regname = $"(IY{offsetSign}{offset})";
 
-                                if (bitDecode == 1)
+                                if (cbGroup == 1)
                                 {
-                                    instrText = $"BIT {regDecode}, {regname}";
+                                    instrText = $"BIT {cbBitNumber}, {regname}";
                                 }
-                                else if (bitDecode == 2)
+                                else if (cbGroup == 2)
                                 {
-                                    instrText = $"RES {regDecode}, {regname}";
+                                    instrText = $"RES {cbBitNumber}, {regname}";
                                 }
-                                else if (bitDecode == 3)
+                                else if (cbGroup == 3)
                                 {
-                                    instrText = $"SET {regDecode}, {regname}";
+                                    instrText = $"SET {cbBitNumber}, {regname}";
                                 }
                                 else
                                 {

@@ -253,13 +253,11 @@ public class SmsVdp
                 continue;
             }
 
-            int shiftedScreenY = screenY;
-
             // No vertical scroll in the right-hand columns if lock bit is on
             int scrollY = vScrollLock && screenX >= 192 ? 0 : vScroll;
             
             // Line row adjusts screen coordinate by Vertical scroll (Mod 224)
-            int scrolledY = (shiftedScreenY + scrollY) % 224;
+            int scrolledY = (screenY + scrollY) % 224;
 
             // Tile row: 8 pixels high, tiles 32 columns = 256 width x 64 bytes per 8 rows
             int tileRow = scrolledY / 8;
