@@ -25,7 +25,8 @@ namespace Tests
         static int CentrePixel(FormHost host) => host.Form._machine.VideoProcessor.FrameBuffer[96 * 256 + 128];
 
         /// <summary>
-        /// The size of the area painted in the given colour, as the window shows it.
+        /// The size of the area painted in the given colour, as the window shows it; empty while
+        /// nothing is.
         /// </summary>
         static Size PaintedArea(FormHost host, int colour) => host.Ui(() =>
         {
@@ -35,6 +36,7 @@ namespace Tests
                           from x in Enumerable.Range(0, bitmap.Width)
                           where bitmap.GetPixel(x, y).ToArgb() == colour
                           select new Point(x, y)).ToList();
+            if (points.Count == 0) return Size.Empty;
             return new Size(points.Max(p => p.X) - points.Min(p => p.X) + 1, points.Max(p => p.Y) - points.Min(p => p.Y) + 1);
         });
 
